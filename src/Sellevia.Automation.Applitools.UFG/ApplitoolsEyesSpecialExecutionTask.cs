@@ -121,7 +121,7 @@ namespace Sellevia.Automation.SpecialExecutionTasks
             Thread.Sleep(5000);
 
             //Function to Get Browser Technical
-            IHtmlDocumentTechnical eyesBrowser = ToscaHelpers.GetBrowserDocument(testAction, captionInput);
+            IHtmlDocumentTechnical eyesBrowser = ToscaHelpers.GetBrowserDocument(testAction, captionInput, windowIndex);
             //Function call to start eyes on the browser document.
             ApplitoolsEyesResource eyesResource = ApplitoolsEyesResource.Instance;
 

@@ -13,7 +13,7 @@ namespace Sellevia.Automation.SpecialExecutionTasks
     [SpecialExecutionTaskName("EyesCheck")]
     public class ApplitoolsEyesCheck : SpecialExecutionTask
     {
-        protected ApplitoolsEyesCheck(Validator validator) : base(validator)
+        public ApplitoolsEyesCheck(Validator validator) : base(validator)
         {
         }
 

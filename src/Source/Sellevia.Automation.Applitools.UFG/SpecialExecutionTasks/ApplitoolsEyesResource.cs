@@ -3,17 +3,14 @@ using System.Drawing;
 using System.Linq;
 using System.Net;
 using System.Threading;
-using Sellevia.Automation.AutomationInstructions.Values;
 using Sellevia.Automation.Applitools.UFG;
 using Sellevia.Automation.Applitools.UFG.Resource;
 using Sellevia.Automation.Creation;
 using Sellevia.Automation.Engines;
-using Sellevia.Automation.Engines.Resources;
 using Sellevia.Automation.Engines.Technicals.Html;
 using Sellevia.Automation.Execution;
 using Sellevia.Automation.Engines.SpecialExecutionTasks;
 using Sellevia.Automation.Engines.SpecialExecutionTasks.Attributes;
-using Sellevia.Automation.Executions.ExecutionEntities;
 
 
 namespace Sellevia.Automation.SpecialExecutionTasks.Resource
