@@ -105,12 +105,12 @@ namespace Sellevia.Automation.Applitools.UFG.Tests
         [Fact]
         public void Extension_errors_reach_the_step()
         {
-            Page("__applitools.openEyes = function () { return Promise.reject(new Error('Invalid API key')); };", execute: true);
+            RunInPage("__applitools.openEyes = function () { return Promise.reject(new Error('Invalid API key')); };");
             Assert.Equal("Invalid API key", Assert.Throws<AutomationException>(() => Open()).Message);
 
             OpenWindow();
             Open("2");
-            Page("__applitools.eyes.close = function () { return Promise.reject(new Error('Diffs found')); };", window: 1, execute: true);
+            RunInPage("__applitools.eyes.close = function () { return Promise.reject(new Error('Diffs found')); };", window: 1);
             ActionResult unresolved = Close("2");
             Assert.True(unresolved.Passed);
             Assert.Equal("Some Tests are Unresolved", unresolved.Message);
@@ -120,7 +120,7 @@ namespace Sellevia.Automation.Applitools.UFG.Tests
 
             MainConfiguration.Instance.Set("FailOnError", "true");
             Open("2");
-            Page("__applitools.eyes.close = function () { return Promise.reject(new Error('Diffs found')); };", window: 1, execute: true);
+            RunInPage("__applitools.eyes.close = function () { return Promise.reject(new Error('Diffs found')); };", window: 1);
             ActionResult failed = Close("2");
             Assert.False(failed.Passed);
             Assert.Equal("Diffs found", failed.Message);
@@ -146,16 +146,16 @@ namespace Sellevia.Automation.Applitools.UFG.Tests
             windows.Add(BrowserWindow.Open("Bob's Shop - Home"));
         }
 
-        // Runs a script in a window's page: as a function body whose value it returns, or as it stands.
-        private string Page(string script, int window = 0, bool execute = false)
+        // Runs the script as a function body in a window's page and returns its value.
+        private string Page(string script, int window = 0)
         {
-            if (execute)
-            {
-                windows[window].ExecuteJavaScriptInDocument(windows[window], script);
-                return null;
-            }
-
             return windows[window].GetJavaScriptResult(script);
+        }
+
+        // Runs the script as it stands in a window's page, as a test's own script in that page.
+        private void RunInPage(string script, int window = 0)
+        {
+            windows[window].ExecuteJavaScriptInDocument(windows[window], script);
         }
 
         // Creates the task as the engine does, by its name through its (Validator) constructor, and runs the step.
