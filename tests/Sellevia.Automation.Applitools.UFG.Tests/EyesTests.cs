@@ -69,7 +69,7 @@ namespace Sellevia.Automation.Applitools.UFG.Tests
 
             Assert.True(result.Passed);
             Assert.Equal("All Tests Passed", result.Message);
-            Assert.Equal("https://eyes.test/app/test-results/Bob's%20Shop/Home/2", result.Text);
+            Assert.Equal("https://eyes.test/app/test-results/Bob's%20Shop/Home/1", result.Text);
         }
 
         [Fact]
@@ -96,7 +96,7 @@ namespace Sellevia.Automation.Applitools.UFG.Tests
             Run("EyesCheck", CheckStep(Select("Check Type", "Window"), layoutBreakpoints: "500, 1000"));
             Assert.Equal("true|500,1000", Page("return __applitools.checks.map(c => c.layoutBreakpoints).join('|');"));
 
-            MainConfiguration.Instance.Set("LayoutBreakpoints", "none");
+            MainConfiguration.Instance.Set("LayoutBreakpoints", null);
             Open();
             Run("EyesCheck", CheckStep(Select("Check Type", "Window")));
             Assert.Equal("false", Page("return 'layoutBreakpoints' in __applitools.checks[0];"));

@@ -58,6 +58,7 @@ namespace Sellevia.Automation.SpecialExecutionTasks.Resource
             BatchName = batchName;
             BatchId = batchId;
             ApplitoolsLogPath = logPath;
+            LayoutBreakpoints = string.Empty;
 
             if (!string.IsNullOrEmpty(layoutBreakpoints))
             {
@@ -328,7 +329,7 @@ namespace Sellevia.Automation.SpecialExecutionTasks.Resource
             else if (!string.IsNullOrEmpty(closeStatus) && string.Equals(closeStatus, "CLOSED", System.StringComparison.OrdinalIgnoreCase))
             {
                 IsEyesOpen = false;
-                response = _documentTechnical.EntryPoint.GetJavaScriptResult("return __applitools.result.value[1].url;");
+                response = _documentTechnical.EntryPoint.GetJavaScriptResult("return __applitools.result.value[0].url;");
                 return true;
             }
             else if (!string.IsNullOrEmpty(closeStatus) && string.Equals(closeStatus, "ERROR", System.StringComparison.OrdinalIgnoreCase))
