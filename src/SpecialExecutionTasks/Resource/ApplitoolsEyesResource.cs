@@ -111,7 +111,7 @@ namespace Sellevia.Automation.SpecialExecutionTasks.Resource
     //Singleton
     public sealed class ApplitoolsEyesResource : ApplitoolsEyesConfig
     {
-        private static readonly object lk = new object();
+        private static readonly object instanceLock = new object();
 
         private ApplitoolsEyesResource()
         {
@@ -120,14 +120,21 @@ namespace Sellevia.Automation.SpecialExecutionTasks.Resource
 
         private static ApplitoolsEyesResource instance = null;
         public static ApplitoolsEyesResource Instance
-            => instance = instance = new Func<ApplitoolsEyesResource>(() => { lock (lk) { if (instance == null)
-
+        {
+            get
             {
+                lock (instanceLock)
+                {
+                    if (instance == null)
+                    {
+                        instance = new ApplitoolsEyesResource();
+                        System.Net.ServicePointManager.SecurityProtocol |= System.Net.SecurityProtocolType.Tls12;
+                    }
+                }
 
-                instance = new ApplitoolsEyesResource();
-                System.Net.ServicePointManager.SecurityProtocol |= System.Net.SecurityProtocolType.Tls12;
-
-            } } return instance; })();
+                return instance;
+            }
+        }
 
         public Boolean OpenEyes(IHtmlDocumentTechnical _documentTechnical)
         {
