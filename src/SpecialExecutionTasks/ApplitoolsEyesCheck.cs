@@ -81,17 +81,16 @@ namespace Sellevia.Automation.SpecialExecutionTasks
 
             ApplitoolsEyesResource ApplitoolsInstance = ApplitoolsEyesResource.Instance;
             var browser = ToscaHelpers.GetBrowserDocument(testAction, captionParameter, windowIndex);
-            bool steps;
             switch (checkTypeParameter?.GetAsInputValue().Value.ToLower())
             {
                 case "window":
-                    steps = ApplitoolsInstance.CheckWindow(browser, stepNameParameter.GetAsInputValue().Value, matchLevel, isFullPage, breakpointParameter.GetAsInputValue().Value);
+                    ApplitoolsInstance.CheckWindow(browser, stepNameParameter.GetAsInputValue().Value, matchLevel, isFullPage, breakpointParameter.GetAsInputValue().Value);
                     break;
                 case "region":
-                    steps = ApplitoolsInstance.CheckRegion(browser, stepNameParameter.GetAsInputValue().Value, matchLevel, regionSelectorParameter.GetAsInputValue().Value, isFullPage, breakpointParameter.GetAsInputValue().Value);
+                    ApplitoolsInstance.CheckRegion(browser, stepNameParameter.GetAsInputValue().Value, matchLevel, regionSelectorParameter.GetAsInputValue().Value, isFullPage, breakpointParameter.GetAsInputValue().Value);
                     break;
                 default:
-                    steps = ApplitoolsInstance.CheckWindow(browser, stepNameParameter.GetAsInputValue().Value, matchLevel, false, breakpointParameter.GetAsInputValue().Value);
+                    ApplitoolsInstance.CheckWindow(browser, stepNameParameter.GetAsInputValue().Value, matchLevel, false, breakpointParameter.GetAsInputValue().Value);
                     break;
             }
 

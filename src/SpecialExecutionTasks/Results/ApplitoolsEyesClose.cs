@@ -21,38 +21,38 @@ namespace Sellevia.Automation.SpecialExecutionTasks.Results
 
         public override ActionResult Execute(ISpecialExecutionTaskTestAction testAction)
         {
-            var parameter = testAction.GetParameter("Caption", false, new[] { ActionMode.Select });
-            var activeWindow = parameter.GetChildParameter("Window Index", true, new[] { ActionMode.Select });
+            var captionParameter = testAction.GetParameter("Caption", false, new[] { ActionMode.Select });
+            var windowIndexParameter = captionParameter.GetChildParameter("Window Index", true, new[] { ActionMode.Select });
             var throwException = MainConfiguration.Instance.GetBool("FailOnError");
-            bool validation = false;
+            bool validationFailed = false;
 
-            int WindowIndex = 1;
+            int windowIndex = 1;
 
-            if (activeWindow != null)
+            if (windowIndexParameter != null)
             {
-                if (!int.TryParse(activeWindow.GetAsInputValue().Value, out WindowIndex))
+                if (!int.TryParse(windowIndexParameter.GetAsInputValue().Value, out windowIndex))
                 {
-                    testAction.SetResultForParameter(activeWindow, new UnknownFailedActionResult("Window Index is not a valid integer", "Window Index is not a valid integer", activeWindow.GetAsInputValue().Value));
-                    validation = true;
+                    testAction.SetResultForParameter(windowIndexParameter, new UnknownFailedActionResult("Window Index is not a valid integer", "Window Index is not a valid integer", windowIndexParameter.GetAsInputValue().Value));
+                    validationFailed = true;
                 }
             }
 
-            if (validation)
+            if (validationFailed)
             {
                 return new UnknownFailedActionResult("Validation of input failed");
             }
 
             var applitools = ApplitoolsEyesResource.Instance;
-            var document = ToscaHelpers.GetBrowserDocument(testAction, parameter, WindowIndex);
+            var document = ToscaHelpers.GetBrowserDocument(testAction, captionParameter, windowIndex);
 
 
             try
             {
 
                 string output = "No result";
-                var results = applitools.CloseEyes(document, ref output);
+                var allPassed = applitools.CloseEyes(document, ref output);
 
-                if (results)
+                if (allPassed)
                 {
                     return new PassedActionResult("All Tests Passed", output);
                 }
